@@ -247,17 +247,17 @@ namespace DeviceSDK
        */
         public virtual uint ReadIO(int nPort)
         {
-            Command cmd = new Command(CLA_COMMON, INS_GETTIME, 0);
+            Command cmd = new Command(CLA_COMMON, INS_IOREAD, 0);
 
             Response rsp = ExecuteCmd(cmd);
             if (rsp.ErrorCode != 0)
                 throw new DeviceException(rsp.ErrorCode);
 
-            if (rsp.ParamsLen < 6)
+            if (rsp.ParamsLen < 4)
                 throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 
             // Port 
-            if (rsp.ParamsLen < 4)
+            if (rsp.ParamsLen >= 4)
             {
                 uint uiIOState = rsp.Params[0] + 0x100 * (uint)rsp.Params[1] + 0x10000 * (uint)rsp.Params[2]
                     + 0x1000000 * (uint)rsp.Params[3];
@@ -276,7 +276,7 @@ namespace DeviceSDK
        */
         public virtual void WriteIO(uint nPort, uint nValue)
         {
-            Command cmd = new Command(CLA_COMMON, INS_DEVICEWRITE, 8);
+            Command cmd = new Command(CLA_COMMON, INS_IOWRITE, 8);
 
             // write address & size 
             cmd.Params[0] = (byte)nPort;

@@ -26,6 +26,20 @@ namespace DeviceSDK
         // function errors
         public const int ERRCODE_FUNCTION_PARAM = 0x220;
 
+        /// <summary>
+        /// 端口与标签操作的错误代码
+        /// </summary>
+        public enum DeviceExceptionCode
+        {
+            ECODE_PORTERROR = 0x200,
+            ECODE_PORT_NOTOPEN = ERRCODE_COMM_OPEN,
+            ECODE_PORT_READTIMEOUT = ERRCODE_COMM_RECV,
+            ECODE_PORT_BUFF_FULL = ERRCODE_COMM_SEND,
+            ECODE_PORT_UNKNOW = ERRCODE_COMM_PACKET,
+            ECODE_UNDEFINEERROR = ERRCODE_PROTOCOL_RSP,
+            ECODE_STANDARDE_CHIP_DATAERROR = 0x301
+        }
+
         private int m_iError;
 
         public int ErrorCode

@@ -89,6 +89,7 @@ namespace DeviceSDK
 			else
 				m_strPort=strPortName.ToUpper();
 			m_baudrate=57600;	// 默认波特率
+			Timeout=2000;
 			if(strParams!=null&&strParams!="")
 			{
 				// Parameters look like "BAUD=115200;TIMEOUT=3000", split on ';' or ','. Unknown
@@ -213,9 +214,9 @@ namespace DeviceSDK
 			dcb.XoffChar=0;
 			dcb.XonChar=0;
 			Microsoft.Win32SDK.SetCommState(m_hPort,ref dcb);
-			// Open always resets the timeout to 2000 ms and the address to FF FF FF FF. Timeout
-			// and SetAddress only take effect when set after Open.
-			Timeout=2000;
+			// Open applies the timeout that was set and resets the address to FF FF FF FF.
+			// SetAddress only takes effect when set after Open.
+			ApplyTimeout();
 			m_address[0] = m_address[1] = m_address[2] = m_address[3] = 0xFF;
 			return true;
 		}

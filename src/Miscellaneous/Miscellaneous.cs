@@ -21,6 +21,7 @@ namespace DeviceSDK.Miscellaneous
 		{
             DES des = new DESCryptoServiceProvider();
             des.Mode = CipherMode.ECB;
+            des.Padding = PaddingMode.None;
             //为了保证兼容性的同时全面支持DES兼容的长度8byte的秘钥。
             byte[] key = new byte[8];
             Array.Copy(oKeyBuff, iKeyOffset, key, 0, 8);
@@ -42,15 +43,8 @@ namespace DeviceSDK.Miscellaneous
         public void Decrypt(byte[] oInput, int iInputOffset,
             byte[] oOutput, int iOutputOffset)
         {
-            System.IO.MemoryStream ms = new System.IO.MemoryStream();
-            CryptoStream cs= new CryptoStream(ms,
-                    m_oEncrypt, CryptoStreamMode.Write);
-            cs.Write(oInput, 0, 8);
-            cs.FlushFinalBlock();
-            cs.Close();
-
-            ms.Close();
-            oOutput = ms.ToArray();   
+            m_oDecrypt.TransformBlock(oInput, iInputOffset, 8,
+                oOutput, iOutputOffset);
         }
     }
 
