@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using DeviceSDK;
 using DeviceSDK.Miscellaneous;
 
@@ -14,6 +15,11 @@ namespace DeviceSDK.Example
         {
             string strPort = args.Length > 0 ? args[0] : "COM1";
             string strId = args.Length > 1 ? args[1] : "0123456789";
+            if (!Regex.IsMatch(strId, "^[0-9A-Fa-f]{10}$"))
+            {
+                Console.Error.WriteLine("The ID64 is 10 hex digits, not " + strId + ".");
+                return 1;
+            }
             try
             {
                 using (LFReader oReader = new LFReader(strPort, null))

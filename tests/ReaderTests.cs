@@ -68,7 +68,10 @@ namespace DeviceSDK.Tests
             m_oReader.WriteData(100, (uint)oData.Length, oData);
             Assert.Equal(oData, m_oReader.ReadData(100, (uint)oData.Length));
             DeviceException e = Assert.Throws<DeviceException>(() => m_oReader.ReadData(3000, 100));
-            Assert.NotEqual(0, e.ErrorCode);
+            Assert.Equal(0x0002, e.ErrorCode);
+            // More than 16 frames of parameters is refused before anything is sent.
+            e = Assert.Throws<DeviceException>(() => m_oReader.WriteData(0, 4000, new byte[4000]));
+            Assert.Equal(DeviceException.ERRCODE_PROTOCOL_PACKET, e.ErrorCode);
         }
 
         [Fact]
