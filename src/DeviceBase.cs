@@ -16,7 +16,7 @@ namespace DeviceSDK
         {
             get
             {
-                return m_oPort.IsOpen;
+                return m_oPort != null && m_oPort.IsOpen;
             }
         }
         /** 读卡器当前已执行命令次数 */

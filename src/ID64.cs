@@ -166,7 +166,7 @@ namespace DeviceSDK
 					start++;
 				}
 				//看校验位
-				if(oBits[start%64])
+				if(oBits[start%oBits.Length])
 				{
 					bBitSum^=1;
 				}
@@ -177,7 +177,7 @@ namespace DeviceSDK
 				//看低位
 				for(j=0;j<4;j++)
 				{
-					if(oBits[start%64])
+					if(oBits[start%oBits.Length])
 					{
 						_ptrFDXDataId[i]|=(byte)(1<<(3-j));
 						bBitSum^=1;
@@ -185,7 +185,7 @@ namespace DeviceSDK
 					start++;
 				}
 				//看校验位
-				if(oBits[start%64])
+				if(oBits[start%oBits.Length])
 				{
 					bBitSum^=1;
 				}
@@ -204,7 +204,7 @@ namespace DeviceSDK
 					if((_ptrFDXDataId[(i+j*4)/8]&(1<<((i+j*4)%8)))!=0)
 						bBitSum^=1;
 				}
-				if(oBits[(start+3-i)%64])
+				if(oBits[(start+3-i)%oBits.Length])
 					bBitSum^=1;
 				if(bBitSum!=0) 
 					return null;

@@ -4,6 +4,7 @@
  * reader's firmware: it keeps the framing and the command set that the library's comments
  * give, and computes each reply from the command it gets. Built into libCoredll.so.
  */
+#include <errno.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <string.h>
@@ -234,8 +235,16 @@ static void on_frame(const uint8_t *f, int n)
 void *CreateFile(const char *strName, uint32_t nAccess, uint32_t nShareMode, void *lpSecurity,
 	uint32_t nCreationFlags, uint32_t nAttributes, void *lpTemplate)
 {
-	if (g_bOpen || strcmp(strName, "\\\\.\\COM1") != 0)
+	/* the last Win32 error, which the runtime reads back from errno: ERROR_FILE_NOT_FOUND for
+	 * a port with no reader, ERROR_ACCESS_DENIED for a port open elsewhere */
+	if (strcmp(strName, "\\\\.\\COM1") != 0) {
+		errno = 2;
 		return INVALID_HANDLE;
+	}
+	if (g_bOpen) {
+		errno = 5;
+		return INVALID_HANDLE;
+	}
 	g_bOpen = 1;
 	g_nRxHead = g_nRxTail = g_nFrame = g_bInFrame = g_nCmd = 0;
 	return &g_bOpen;

@@ -1,4 +1,7 @@
+using System;
 using System.Collections;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using DeviceSDK;
 using DeviceSDK.Miscellaneous;
 using Microsoft;
@@ -7,7 +10,7 @@ using Xunit;
 namespace DeviceSDK.Tests
 {
     /// <summary>
-    /// The jobs that need no reader: tag codes, DES and CTL_CODE.
+    /// The jobs that need no reader: tag codes, DES and the Win32SDK declarations.
     /// </summary>
     public class CodesTests
     {
@@ -23,6 +26,12 @@ namespace DeviceSDK.Tests
             for (int i = 0; i < 64; i++)
                 oRotated[(i + 23) % 64] = oBits[i];
             Assert.Equal("123456789A", ID64.ParseFDX(oRotated).Id);
+
+            // A frame that lies past the first 64 bits of a longer stream.
+            BitArray oLonger = new BitArray(72);
+            for (int i = 0; i < 64; i++)
+                oLonger[i + 8] = oBits[i];
+            Assert.Equal("123456789A", ID64.ParseFDX(oLonger).Id);
 
             oBits[20] = !oBits[20];
             Assert.Null(ID64.ParseFDX(oBits));
@@ -79,9 +88,12 @@ namespace DeviceSDK.Tests
         }
 
         [Fact]
-        public void CtlCodeOfItsCommentsExample()
+        public void CtlCodeAndDeviceInterfaceDataSize()
         {
             Assert.Equal(0x12004u, Win32SDK.CTL_CODE(1, 0x801, 0, 0));
+            // SetupDiEnumDeviceInterfaces wants the native size, whose last field is pointer-wide.
+            Type oData = typeof(Win32SDK).GetNestedType("DeviceInterfaceData", BindingFlags.NonPublic);
+            Assert.Equal(IntPtr.Size == 8 ? 32 : 28, Marshal.SizeOf(oData));
         }
     }
 }

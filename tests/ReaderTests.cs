@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using DeviceSDK;
 using Xunit;
 
@@ -25,12 +26,18 @@ namespace DeviceSDK.Tests
         public void OpenAndClose()
         {
             Assert.True(m_oReader.IsValid);
+            using (LFReader oBusy = new LFReader("COM1", null))
+            {
+                Assert.False(oBusy.Open());
+                Assert.Equal(5, Marshal.GetLastWin32Error()); // ERROR_ACCESS_DENIED
+            }
             m_oReader.Close();
             Assert.False(m_oReader.IsValid);
             Assert.Throws<DeviceException>(() => new LFReader("LPT1", null));
             using (LFReader oNoReader = new LFReader("COM7", null))
             {
                 Assert.False(oNoReader.Open());
+                Assert.Equal(2, Marshal.GetLastWin32Error()); // ERROR_FILE_NOT_FOUND
             }
         }
 

@@ -341,7 +341,7 @@ namespace Microsoft
         /// <summary>
         /// Link to Win32 CreateFile
         /// </summary>
-        [DllImport("Coredll.dll")]
+        [DllImport("Coredll.dll", SetLastError = true)]
         internal static extern IntPtr CreateFile(
             string strName,         // pointer to name of file to open
             UInt32 nAccess,         // access mode
@@ -694,8 +694,8 @@ namespace Microsoft
 
 
         /// <summary>
-        /// Set Size to Marshal.SizeOf of this struct, 28 bytes (4 + 16 + 4 + 4), before
-        /// SetupDiEnumDeviceInterfaces.
+        /// Set Size to Marshal.SizeOf of this struct, 28 bytes (4 + 16 + 4 + 4) in a 32-bit process
+        /// and 32 in a 64-bit one, before SetupDiEnumDeviceInterfaces.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         internal struct DeviceInterfaceData
@@ -703,7 +703,7 @@ namespace Microsoft
             public int Size;
             public Guid InterfaceClassGuid;
             public int Flags;
-            public int Reserved;
+            public IntPtr Reserved;
         }
 
         // Call SetupDiGetDeviceInterfaceDetail twice. First, to get the 
@@ -772,7 +772,7 @@ namespace Microsoft
 
         [DllImport("hid.dll", SetLastError = true)]
         internal static extern bool HidD_FreePreparsedData(
-                ref IntPtr pData
+                IntPtr pData
             );
 
         /// <summary>
