@@ -19,30 +19,30 @@ namespace DeviceSDK
 		private const byte INS_HTS_WRITEBLOCK=0x06;  // 写块 
 
 
-		public const byte HTS_CONFIG_CODEMASK =  ((byte)0x7C);
-		public const byte HTS_CONFIG_PLAIN    =  ((byte)0x00);
-		public const byte HTS_CONFIG_AUTH     =  ((byte)0x80);
-		public const byte HTS_CONFIG_MC       =  ((byte)0x00); // P39
-		public const byte HTS_CONFIG_BC       =  ((byte)0x40); // P39
-		public const byte HTS_CONFIG_4K       =  ((byte)0x00); // P35-P38
-		public const byte HTS_CONFIG_8K       =  ((byte)0x10); // P35-P38
-		public const byte HTS_CONFIG_2K       =  ((byte)0x20); // P35-P38
-		public const byte HTS_CONFIG_PIGEON2K =  ((byte)0x30); // P35-P38
-		public const byte HTS_CONFIG_RTF      =  ((byte)0x00); // P36-P37
-		public const byte HTS_CONFIG_TTF64    =  ((byte)0x04); // P36-P37
-		public const byte HTS_CONFIG_TTF128   =  ((byte)0x08); // P36-P37
-		public const byte HTS_CONFIG_TTF32    =  ((byte)0x0C); // P36-P37
-		public const byte HTS_CONFIG_LOCK     =  ((byte)0x02);
-		public const byte HTS_CONFIG_LKP      =  ((byte)0x01);
+		public const byte HTS_CONFIG_CODEMASK = 0x7C;
+		public const byte HTS_CONFIG_PLAIN    = 0x00;
+		public const byte HTS_CONFIG_AUTH     = 0x80;
+		public const byte HTS_CONFIG_MC       = 0x00; // P39
+		public const byte HTS_CONFIG_BC       = 0x40; // P39
+		public const byte HTS_CONFIG_4K       = 0x00; // P35-P38
+		public const byte HTS_CONFIG_8K       = 0x10; // P35-P38
+		public const byte HTS_CONFIG_2K       = 0x20; // P35-P38
+		public const byte HTS_CONFIG_PIGEON2K = 0x30; // P35-P38
+		public const byte HTS_CONFIG_RTF      = 0x00; // P36-P37
+		public const byte HTS_CONFIG_TTF64    = 0x04; // P36-P37
+		public const byte HTS_CONFIG_TTF128   = 0x08; // P36-P37
+		public const byte HTS_CONFIG_TTF32    = 0x0C; // P36-P37
+		public const byte HTS_CONFIG_LOCK     = 0x02;
+		public const byte HTS_CONFIG_LKP      = 0x01;
 
-		public const byte HTS_FUSE_P4_5       = ((byte)0x80);
-		public const byte HTS_FUSE_P6_7       = ((byte)0x40);
-		public const byte HTS_FUSE_P8_11      = ((byte)0x20);
-		public const byte HTS_FUSE_P12_15     = ((byte)0x10);
-		public const byte HTS_FUSE_P16_23     = ((byte)0x08);
-		public const byte HTS_FUSE_P24_31     = ((byte)0x04);
-		public const byte HTS_FUSE_P32_47     = ((byte)0x02);
-		public const byte HTS_FUSE_P48_63     = ((byte)0x01);
+		public const byte HTS_FUSE_P4_5       = 0x80;
+		public const byte HTS_FUSE_P6_7       = 0x40;
+		public const byte HTS_FUSE_P8_11      = 0x20;
+		public const byte HTS_FUSE_P12_15     = 0x10;
+		public const byte HTS_FUSE_P16_23     = 0x08;
+		public const byte HTS_FUSE_P24_31     = 0x04;
+		public const byte HTS_FUSE_P32_47     = 0x02;
+		public const byte HTS_FUSE_P48_63     = 0x01;
 
 		// 标签的唯一标识码
 		protected byte[] m_uid;
@@ -101,9 +101,9 @@ namespace DeviceSDK
 		{
 			// Cleared first so a failed activation leaves UID and UIDString null.
 			m_uid = null;
-			// Cla 0x11, Ins 4. Params are 0, the tag type, the instruction, then the page or block
-			// number and any data. Every HitagS command here uses this layout.
-			Command oCmd  =new Command(0x11,4,3);
+			// LFReader's card command. Params are 0, the tag type, the instruction, then the page or
+			// block number and any data. Every HitagS command here uses this layout.
+			Command oCmd  =new Command(LFReader.CLA_LF,LFReader.INS_LF_CARD,3);
 			oCmd.Params[0]=0x00;
 			oCmd.Params[1]=ICC_TYPE_HTS;
 			oCmd.Params[2]=INS_HTS_ACTIVE;
@@ -137,7 +137,7 @@ namespace DeviceSDK
 		/// <returns>true:成功 false:失败</returns>
 		public bool ReadPage(byte nPage,byte[] DataBuff,int nIndex)
 		{
-			Command oCmd  =new Command(0x11,4,4);
+			Command oCmd  =new Command(LFReader.CLA_LF,LFReader.INS_LF_CARD,4);
 			oCmd.Params[0]=0x00;
 			oCmd.Params[1]=ICC_TYPE_HTS;
 			oCmd.Params[2]=INS_HTS_READPAGE;
@@ -166,7 +166,7 @@ namespace DeviceSDK
 		/// <returns>true:成功 false:失败</returns>
 		public bool WritePage(byte nPage,byte[] DataBuff,int nIndex)
 		{
-			Command oCmd  =new Command(0x11,4,8);
+			Command oCmd  =new Command(LFReader.CLA_LF,LFReader.INS_LF_CARD,8);
 			oCmd.Params[0]=0x00;
 			oCmd.Params[1]=ICC_TYPE_HTS;
 			oCmd.Params[2]=INS_HTS_WRITEPAGE;
@@ -190,7 +190,7 @@ namespace DeviceSDK
 		/// <returns>true:成功 false:失败</returns>
 		public bool ReadBlock(byte nBlock,byte[] DataBuff,int nIndex)
 		{
-			Command oCmd  =new Command(0x11,4,4);
+			Command oCmd  =new Command(LFReader.CLA_LF,LFReader.INS_LF_CARD,4);
 			oCmd.Params[0]=0x00;
 			oCmd.Params[1]=ICC_TYPE_HTS;
 			oCmd.Params[2]=INS_HTS_READBLOCK;
@@ -218,7 +218,7 @@ namespace DeviceSDK
 		/// <returns>true:成功 false:失败</returns>
 		public bool WriteBlock(byte nBlock,byte[] DataBuff,int nIndex)
 		{
-			Command oCmd  =new Command(0x11,4,20);
+			Command oCmd  =new Command(LFReader.CLA_LF,LFReader.INS_LF_CARD,20);
 			oCmd.Params[0]=0x00;
 			oCmd.Params[1]=ICC_TYPE_HTS;
 			oCmd.Params[2]=INS_HTS_WRITEBLOCK;
@@ -239,7 +239,7 @@ namespace DeviceSDK
 		/// <returns>true:成功 false:失败</returns>
 		public bool Deactive()
 		{
-			Command oCmd  =new Command(0x11,4,3);
+			Command oCmd  =new Command(LFReader.CLA_LF,LFReader.INS_LF_CARD,3);
 			oCmd.Params[0]=0x00;
 			oCmd.Params[1]=ICC_TYPE_HTS;
 			oCmd.Params[2]=INS_HTS_DEACTIVE;
@@ -309,8 +309,7 @@ namespace DeviceSDK
 		/// <returns>true:成功 false:失败</returns>
 		public bool ChangeFDXB(ISO11784 oIsoData)
 		{
-			byte[] bytWrite=new byte[16];
-			bytWrite=Miscellaneous.Assistant.ToBytes(oIsoData.CreateFDXB(),0,16,false);
+			byte[] bytWrite=Miscellaneous.Assistant.ToBytes(oIsoData.CreateFDXB(),0,16,false);
 			byte[] bytRead= new byte[16];
 			// Block 1 is written only when it differs. The later comparison also covers the
 			// unchanged case, where it is trivially true.
@@ -339,8 +338,7 @@ namespace DeviceSDK
 		/// <returns>true:匹配配置 false:不匹配配置</returns>
 		public bool CheckFDXB(ISO11784 oIsoData,bool bConfig)
 		{
-			byte[] bytWrite=new byte[16];
-			bytWrite=Miscellaneous.Assistant.ToBytes(oIsoData.CreateFDXB(),0,16,false);
+			byte[] bytWrite=Miscellaneous.Assistant.ToBytes(oIsoData.CreateFDXB(),0,16,false);
 			byte[] bytRead= new byte[16];
 			// False covers both a failed read and a mismatch; m_iErrorCode tells them apart.
 			if(!ReadBlock(1,bytRead,0))
@@ -358,7 +356,7 @@ namespace DeviceSDK
 					return false;
 				// CODEMASK 0x7C ignores AUTH, LOCK and LKP. So a locked tag still matches
 				// BC|TTF128 = 0x48.
-				if((bytePage[1]&(byte)HTS_CONFIG_CODEMASK)==(byte)(HTS_CONFIG_BC|HTS_CONFIG_TTF128))
+				if((bytePage[1]&HTS_CONFIG_CODEMASK)==(HTS_CONFIG_BC|HTS_CONFIG_TTF128))
 					return true;
 				else
 					return false;
@@ -424,11 +422,10 @@ namespace DeviceSDK
 		/// <returns>true:成功 false:失败</returns>
 		public bool ChangeId64(ID64 oId64)
 		{
-			byte[] bytWrite=new byte[8];
+			byte[] bytWrite=Miscellaneous.Assistant.ToBytes(oId64.CreateFDX(),0,8,false);
 			byte[] bytRead= new byte[8];
 			// Page 4 holds frame bytes 0-3 and page 5 bytes 4-7. Each page is written only if it
 			// differs, then verified.
-			bytWrite=Miscellaneous.Assistant.ToBytes(oId64.CreateFDX(),0,8,false);
 			if(!ReadPage(4,bytRead,0))
 				return false;
 			if(!ReadPage(5,bytRead,4))
@@ -467,9 +464,8 @@ namespace DeviceSDK
 		/// <returns>true:匹配配置 false:不匹配配置</returns>
 		public bool CheckId64(ID64 oId64)
 		{
-			byte[] bytWrite=new byte[8];
+			byte[] bytWrite=Miscellaneous.Assistant.ToBytes(oId64.CreateFDX(),0,8,false);
 			byte[] bytRead= new byte[8];
-			bytWrite=Miscellaneous.Assistant.ToBytes(oId64.CreateFDX(),0,8,false);
 			if(!ReadPage(4,bytRead,0))
 				return false;
 			if(!ReadPage(5,bytRead,4))
