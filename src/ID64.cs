@@ -70,46 +70,38 @@ namespace DeviceSDK
 		public BitArray CreateFDX()
 		{
 			// Builds the 64-bit frame. It starts with nine 1 bits (0xFF plus the top bit of byte
-			// 1). Then come the 10 ID nibbles, high nibble first, each followed by its SYNC_BITS
-			// entry, which ParseFDX checks as even row parity. Last come 4 column parity bits and
-			// a final 0. 9 + 50 + 4 + 1 = 64.
-			byte[] SYNC_BITS={0,1,1,0,1,0,0,1,1,0,0,1,0,1,1,0};
+			// 1). Then come the 10 ID nibbles, high nibble first, each followed by its
+			// PARITY_BITS entry, which ParseFDX checks as even row parity. Last come 4 column
+			// parity bits and a final 0. 9 + 50 + 4 + 1 = 64.
+			byte[] PARITY_BITS={0,1,1,0,1,0,0,1,1,0,0,1,0,1,1,0};
 			byte[] _oFDXData=new byte[8];
 			byte bytTmpXOR=0;
-			_oFDXData[0]=(byte)0xFF;
-			_oFDXData[1]=(byte)0xC0;
-			_oFDXData[2]=0;
-			_oFDXData[3]=0;
-			_oFDXData[4]=0;
-			_oFDXData[5]=0;
-			_oFDXData[6]=0;
-			_oFDXData[7]=0;
-			_oFDXData[0]=(byte)0xFF;
-			_oFDXData[1]=(byte)0x80;
+			_oFDXData[0]=0xFF;
+			_oFDXData[1]=0x80;
 			_oFDXData[1]|=(byte)((this.IdBuff[0]&0xF0)>>1);
-			_oFDXData[1]|=(byte)(SYNC_BITS[(this.IdBuff[0]&0xF0)>>4]<<2);
+			_oFDXData[1]|=(byte)(PARITY_BITS[(this.IdBuff[0]&0xF0)>>4]<<2);
 			_oFDXData[1]|=(byte)((this.IdBuff[0]&0x0F)>>2);
 			_oFDXData[2]=(byte)((this.IdBuff[0]&0x0F)<<6);
-			_oFDXData[2]|=(byte)(SYNC_BITS[this.IdBuff[0]&0x0F]<<5);
+			_oFDXData[2]|=(byte)(PARITY_BITS[this.IdBuff[0]&0x0F]<<5);
 			_oFDXData[2]|=(byte)((this.IdBuff[1]&0xF0)>>3);
-			_oFDXData[2]|=SYNC_BITS[(this.IdBuff[1]&0xF0)>>4];
+			_oFDXData[2]|=PARITY_BITS[(this.IdBuff[1]&0xF0)>>4];
 			_oFDXData[3]=(byte)((this.IdBuff[1]&0x0F)<<4);
-			_oFDXData[3]|=(byte)(SYNC_BITS[this.IdBuff[1]&0x0F]<<3);
+			_oFDXData[3]|=(byte)(PARITY_BITS[this.IdBuff[1]&0x0F]<<3);
 			_oFDXData[3]|=(byte)((this.IdBuff[2]&0xF0)>>5);
 			_oFDXData[4]=(byte)((this.IdBuff[2]&0xF0)<<3);
-			_oFDXData[4]|=(byte)(SYNC_BITS[(this.IdBuff[2]&0xF0)>>4]<<6);
+			_oFDXData[4]|=(byte)(PARITY_BITS[(this.IdBuff[2]&0xF0)>>4]<<6);
 			_oFDXData[4]|=(byte)((this.IdBuff[2]&0x0F)<<2);
-			_oFDXData[4]|=(byte)(SYNC_BITS[this.IdBuff[2]&0x0F]<<1);
-			_oFDXData[4]|=(byte)((this.IdBuff[3]&0xF0)>>7);;
+			_oFDXData[4]|=(byte)(PARITY_BITS[this.IdBuff[2]&0x0F]<<1);
+			_oFDXData[4]|=(byte)((this.IdBuff[3]&0xF0)>>7);
 			_oFDXData[5]=(byte)((this.IdBuff[3]&0xF0)<<1);
-			_oFDXData[5]|=(byte)(SYNC_BITS[(this.IdBuff[3]&0xF0)>>4]<<4);
-			_oFDXData[5]|=(byte)(this.IdBuff[3]&0x0F);;
-			_oFDXData[6]=(byte)(SYNC_BITS[this.IdBuff[3]&0x0F]<<7);
+			_oFDXData[5]|=(byte)(PARITY_BITS[(this.IdBuff[3]&0xF0)>>4]<<4);
+			_oFDXData[5]|=(byte)(this.IdBuff[3]&0x0F);
+			_oFDXData[6]=(byte)(PARITY_BITS[this.IdBuff[3]&0x0F]<<7);
 			_oFDXData[6]|=(byte)((this.IdBuff[4]&0xF0)>>1);
-			_oFDXData[6]|=(byte)(SYNC_BITS[(this.IdBuff[4]&0xF0)>>4]<<2);
-			_oFDXData[6]|=(byte)((this.IdBuff[4]&0x0F)>>2);;
+			_oFDXData[6]|=(byte)(PARITY_BITS[(this.IdBuff[4]&0xF0)>>4]<<2);
+			_oFDXData[6]|=(byte)((this.IdBuff[4]&0x0F)>>2);
 			_oFDXData[7]=(byte)((this.IdBuff[4]&0x0F)<<6);
-			_oFDXData[7]|=(byte)(SYNC_BITS[this.IdBuff[4]&0x0F]<<5);
+			_oFDXData[7]|=(byte)(PARITY_BITS[this.IdBuff[4]&0x0F]<<5);
 			// Column parity is the XOR of all five bytes, then high nibble XOR low nibble, placed
 			// in bits 4..1 of byte 7 with bit 0 left 0. E.g. 12 34 56 78 9A XOR to 0x92, 9^2 =
 			// 0xB, so byte 7 gains 0x16.
@@ -147,7 +139,6 @@ namespace DeviceSDK
 			int j;
 			uint bBitSum;//校验位
 			byte []_bytFDXDataId={0,0,0,0,0};//标签ID
-			byte []_ptrFDXDataId=_bytFDXDataId;
 			// The first data bit follows the ninth header 1.
 			start=i+1;
 			//对每一个字节编码
@@ -160,7 +151,7 @@ namespace DeviceSDK
 					//看高位
 					if(oBits[start%oBits.Length])
 					{
-						_ptrFDXDataId[i]|=(byte)(1<<(7-j));
+						_bytFDXDataId[i]|=(byte)(1<<(7-j));
 						bBitSum^=1;
 					}
 					start++;
@@ -179,7 +170,7 @@ namespace DeviceSDK
 				{
 					if(oBits[start%oBits.Length])
 					{
-						_ptrFDXDataId[i]|=(byte)(1<<(3-j));
+						_bytFDXDataId[i]|=(byte)(1<<(3-j));
 						bBitSum^=1;
 					}
 					start++;
@@ -201,7 +192,7 @@ namespace DeviceSDK
 				{
 					// Takes bit i of each of the 10 nibbles. The column bits were sent bit 3
 					// first, hence start+3-i.
-					if((_ptrFDXDataId[(i+j*4)/8]&(1<<((i+j*4)%8)))!=0)
+					if((_bytFDXDataId[(i+j*4)/8]&(1<<((i+j*4)%8)))!=0)
 						bBitSum^=1;
 				}
 				if(oBits[(start+3-i)%oBits.Length])
@@ -209,7 +200,7 @@ namespace DeviceSDK
 				if(bBitSum!=0) 
 					return null;
 			}
-			return new ID64(_ptrFDXDataId,0);
+			return new ID64(_bytFDXDataId,0);
 		}
 	}
 }
