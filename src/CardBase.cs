@@ -27,13 +27,13 @@ namespace DeviceSDK
         public void Attach(IDevice oDevice)
         {
             m_oDevice = oDevice;
-            m_nSlot = (byte)0;
+            m_nSlot = 0;
         }
         /** 解除与读卡器对象的绑定关系 */
         public void Detach()
         {
             m_oDevice = null;
-            m_nSlot = (byte)0;
+            m_nSlot = 0;
         }        
 
 		public byte Slot 
@@ -56,7 +56,7 @@ namespace DeviceSDK
 		{}
 
         protected CardBase(IDevice oDevice)
-            : this (oDevice, (byte)0)
+            : this (oDevice, 0)
         {
         }
 

@@ -11,15 +11,15 @@ namespace DeviceSDK
 		/// <summary>
 		/// 命令集
 		/// </summary>
-		private byte m_bytCmeClass, m_bytCmdIns;
+		private byte m_bytCmdClass, m_bytCmdIns;
 						
 		/// <summary>
 		/// 命令集
 		/// </summary>
 		public byte Cla
 		{
-		   get{return m_bytCmeClass;}
-		   set{m_bytCmeClass=value;}		
+		   get{return m_bytCmdClass;}
+		   set{m_bytCmdClass=value;}		
 		}
 
 		/// <summary>
@@ -86,7 +86,7 @@ namespace DeviceSDK
 				m_params=null;
 				return;
 			}
-			m_params=new byte[(int)iLen];
+			m_params=new byte[iLen];
 		}
 	}
 }

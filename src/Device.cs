@@ -340,7 +340,7 @@ namespace DeviceSDK
 
             return new DateTime(2000 + rsp.Params[0], rsp.Params[1], rsp.Params[2],
                                               rsp.Params[3], rsp.Params[4], rsp.Params[5],
-                                              (int)rsp.Params[6] + (int)rsp.Params[7] * 256);
+                                              rsp.Params[6] + rsp.Params[7] * 256);
         }
 
         /**

@@ -34,10 +34,10 @@ namespace DeviceSDK
 		private uint m_nTimeout;	
 
 		// 包的最大字节数
-		protected byte m_packetSize=(byte)252;
+		protected byte m_packetSize=252;
 
 		// 设备地址
-		protected byte[] m_address=new byte[]{(byte)0xFF,(byte)0xFF,(byte)0xFF,(byte)0xFF};
+		protected byte[] m_address=new byte[]{0xFF,0xFF,0xFF,0xFF};
 
 		/// <summary>
 		/// 默认构造函数 COM1 57600
@@ -95,9 +95,9 @@ namespace DeviceSDK
 				// Parameters look like "BAUD=115200;TIMEOUT=3000", split on ';' or ','. Unknown
 				// keys are ignored. An entry without '=' or with a non-numeric value throws.
 				string[] arrParmGrps=strParams.Split(new char[]{';',','});
-				foreach(string gprs in arrParmGrps)
+				foreach(string strGroup in arrParmGrps)
 				{
-					string[] arrParams=gprs.Split(new char[]{'='});
+					string[] arrParams=strGroup.Split(new char[]{'='});
 					if(arrParams[0].ToUpper()=="BAUD")
 					{
 						Baud=int.Parse(arrParams[1]);
@@ -145,14 +145,14 @@ namespace DeviceSDK
 
 		public void SetAddress(string strAddr)
 		{			
-				byte []strTemp = Miscellaneous.Assistant.HexToBytes(strAddr);
+				byte []oAddress = Miscellaneous.Assistant.HexToBytes(strAddr);
 				// HexToBytes must yield at least 4 bytes; any extra bytes are ignored.
-				Array.Copy(strTemp, m_address, 4);
+				Array.Copy(oAddress, m_address, ADDRESS_LEN);
 		}
 
 		public string GetAddress()
 		{
-               return Miscellaneous.Assistant.ToHexString(m_address,0,4);
+               return Miscellaneous.Assistant.ToHexString(m_address,0,ADDRESS_LEN);
 		}
 		/// <summary>
 		/// 串口名
