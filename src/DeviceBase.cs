@@ -149,7 +149,7 @@ namespace DeviceSDK
         {
             m_frameId++;
 
-            byte b = FVPacket.caclMultiFrame(oCmd.PacketSize, m_oPort.MaxPacketSize);
+            byte b = FVPacket.calcMultiFrame(oCmd.PacketSize, m_oPort.MaxPacketSize);
 
             do
             {

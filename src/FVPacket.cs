@@ -99,7 +99,7 @@ namespace DeviceSDK
 		/// <param name="packetSize">命令的数据包长度</param>
 		/// <param name="maxPacketSize">端口允许的最大包长</param>
 		/// <returns>第一帧帧号</returns>
-		public static byte caclMultiFrame(int packetSize,int maxPacketSize)
+		public static byte calcMultiFrame(int packetSize,int maxPacketSize)
 		{
 			int nPerFrame=maxPacketSize-HEADER_LEN;
 			int nFrames=Math.Max(1,(packetSize-HEADER_LEN+nPerFrame-1)/nPerFrame);
@@ -120,7 +120,7 @@ namespace DeviceSDK
 		public static FVPacket makePacket(Command oCmd,byte bytFrame,int maxPacketSize)
 		{
 			int nPerFrame=maxPacketSize-HEADER_LEN;
-			int nOffset=(bytFrame-caclMultiFrame(oCmd.PacketSize,maxPacketSize))*nPerFrame;
+			int nOffset=(bytFrame-calcMultiFrame(oCmd.PacketSize,maxPacketSize))*nPerFrame;
 			byte[] oParams=new byte[Math.Min(nPerFrame,oCmd.ParamsLen-nOffset)];
 			if(oParams.Length>0)
 			{

@@ -10,7 +10,7 @@ using Xunit;
 namespace DeviceSDK.Tests
 {
     /// <summary>
-    /// The jobs that need no reader: tag codes, DES and the Win32SDK declarations.
+    /// What needs no reader: tag codes, DES and the Win32SDK declarations.
     /// </summary>
     public class CodesTests
     {

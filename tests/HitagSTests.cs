@@ -6,7 +6,7 @@ using Xunit;
 namespace DeviceSDK.Tests
 {
     /// <summary>
-    /// The Hitag S jobs, through HitagS on an LFReader of the reader stand-in in stubs/.
+    /// The Hitag S calls, through HitagS on an LFReader of the reader stand-in in stubs/.
     /// </summary>
     public class HitagSTests : IDisposable
     {

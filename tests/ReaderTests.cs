@@ -6,7 +6,7 @@ using Xunit;
 namespace DeviceSDK.Tests
 {
     /// <summary>
-    /// The reader jobs, through an LFReader on COM1 of the reader stand-in in stubs/.
+    /// The reader calls, through an LFReader on COM1 of the reader stand-in in stubs/.
     /// </summary>
     public class ReaderTests : IDisposable
     {
