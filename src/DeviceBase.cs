@@ -39,14 +39,14 @@ namespace DeviceSDK
         protected DeviceBase(string strPortName, string strParams)
             : this()
         {
-            string strTemp = strPortName.ToUpper();
+            string strUpperName = strPortName.ToUpper();
 
-            if (strTemp.Length < 3)
+            if (strUpperName.Length < 3)
             {
                 throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
             }
 
-            if ((strTemp.ToUpper().Substring(0, 3) == "COM") || (strTemp.Length >= 7 && strTemp.ToUpper().Substring(0, 7) == @"\\.\COM"))
+            if ((strUpperName.Substring(0, 3) == "COM") || (strUpperName.Length >= 7 && strUpperName.Substring(0, 7) == @"\\.\COM"))
             {
                 Attach(new SerialPort(strPortName, strParams));
             }
