@@ -101,8 +101,8 @@ namespace DeviceSDK
 		{
 			// Cleared first so a failed activation leaves UID and UIDString null.
 			m_uid = null;
-			// LFReader's card command. Params are 0, the tag type, the instruction, then the page or
-			// block number and any data. Every HitagS command here uses this layout.
+			// Cla 0x11, Ins 4. Params are 0, the tag type, the instruction, then the page or block
+			// number and any data. Every HitagS command here uses this layout.
 			Command oCmd  =new Command(LFReader.CLA_LF,LFReader.INS_LF_CARD,3);
 			oCmd.Params[0]=0x00;
 			oCmd.Params[1]=ICC_TYPE_HTS;

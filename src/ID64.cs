@@ -70,9 +70,9 @@ namespace DeviceSDK
 		public BitArray CreateFDX()
 		{
 			// Builds the 64-bit frame. It starts with nine 1 bits (0xFF plus the top bit of byte
-			// 1). Then come the 10 ID nibbles, high nibble first, each followed by its
-			// PARITY_BITS entry, which ParseFDX checks as even row parity. Last come 4 column
-			// parity bits and a final 0. 9 + 50 + 4 + 1 = 64.
+			// 1). Then come the 10 ID nibbles, high nibble first, each followed by its PARITY_BITS
+			// entry, which ParseFDX checks as even row parity. Last come 4 column parity bits and
+			// a final 0. 9 + 50 + 4 + 1 = 64.
 			byte[] PARITY_BITS={0,1,1,0,1,0,0,1,1,0,0,1,0,1,1,0};
 			byte[] _oFDXData=new byte[8];
 			byte bytTmpXOR=0;
